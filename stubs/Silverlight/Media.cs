@@ -49,10 +49,8 @@ namespace System.Windows.Media
 
     public enum Stretch
     {
-        None,
         Fill,
-        Uniform,
-        UniformToFill
+        Uniform
     }
 
     public class ImageSource

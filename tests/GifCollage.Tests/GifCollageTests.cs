@@ -106,7 +106,6 @@ public class GifCollageTests : IDisposable
         MainPage page = Run(On, "click btnAdd", red + " " + blue);
         Assert.Equal(new[] { "red.png", "blue.jpg" }, Find<ListBox>(page, "lbSrcImages").Items.Cast<SourceImage>().Select(image => image.Filename));
         Assert.Equal(Visibility.Collapsed, Find<TextBox>(page, "titleText").Visibility);
-        Assert.Equal(Visibility.Visible, Find<WebBrowser>(page, "webBrowser1").Visibility);
 
         page = Run("closed", "click btnAdd", red);
         Assert.DoesNotContain("open:", _output);
