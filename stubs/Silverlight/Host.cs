@@ -125,9 +125,10 @@ namespace System.Windows
         {
             for (int i = Windows.Count - 1; i >= 0; i--)
             {
-                if (Windows[i].FindName(name) != null)
+                object element = Windows[i].FindName(name);
+                if (element != null)
                 {
-                    return (FrameworkElement)Windows[i].FindName(name);
+                    return (FrameworkElement)element;
                 }
             }
             return (FrameworkElement)((FrameworkElement)Application.Current.RootVisual).FindName(name);
