@@ -28,7 +28,7 @@ namespace GifCollage
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            string strCookie = string.Format("?username={0}&password={1}", txtUserName.Text, txtPassword.Password);
+            string strCookie = string.Format("?username={0}&password={1}", Uri.EscapeDataString(txtUserName.Text), Uri.EscapeDataString(txtPassword.Password));
             string strUrlLogin = "http://www.collage-gallery.example/social-galleries/index.php/login2/" + strCookie;
 
             WebClient webClient = new WebClient();
@@ -43,6 +43,7 @@ namespace GifCollage
             {
                 StreamReader strmReader = new StreamReader(e.Result);
                 textContent = strmReader.ReadToEnd();
+                strmReader.Close();
             }
             if (textContent == "success")
             {

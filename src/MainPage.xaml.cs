@@ -283,6 +283,14 @@ namespace GifCollage
                     _dCurElementSourWidth = maxwidth;
                     _dCurElementSourHeight = maxwidth / maxRate;
                 }
+                else if (wt.PixelHeight >= maxheight)
+                {
+                    _dCurImgCtrlWidth = maxheight * maxRate;
+                    _dCurImgCtrlHeight = maxheight;
+
+                    _dCurElementSourWidth = maxheight * maxRate;
+                    _dCurElementSourHeight = maxheight;
+                }
             }
             else if (wt.PixelHeight > wt.PixelWidth)
             {
@@ -293,6 +301,14 @@ namespace GifCollage
 
                     _dCurElementSourWidth = maxheight * maxRate;
                     _dCurElementSourHeight = maxheight;
+                }
+                else if (wt.PixelWidth >= maxwidth)
+                {
+                    _dCurImgCtrlWidth = maxwidth;
+                    _dCurImgCtrlHeight = maxwidth / maxRate;
+
+                    _dCurElementSourWidth = maxwidth;
+                    _dCurElementSourHeight = maxwidth / maxRate;
                 }
             }
             if (wt.PixelHeight < maxheight && wt.PixelWidth < maxwidth)
@@ -332,6 +348,7 @@ namespace GifCollage
                 StreamReader strmReader = new StreamReader(e.Result);
                 // This method is called as the return value of many extension methods for reading a stream.
                 String textContent = strmReader.ReadToEnd();
+                strmReader.Close();
                 FindTitle(textContent);
             }
         }
@@ -1130,8 +1147,8 @@ namespace GifCollage
 
         public void Connect(string strUserName, string strUserPassword)
         {
-            string strUser = strUserName;
-            string strPaw = strUserPassword;
+            string strUser = Uri.EscapeDataString(strUserName);
+            string strPaw = Uri.EscapeDataString(strUserPassword);
             string strCookie = string.Format("?username={0}&password={1}", strUser, strPaw);
             string strUrlLogin = "http://www.collage-gallery.example/social-galleries/index.php/login2/" + strCookie;
 
@@ -1147,6 +1164,7 @@ namespace GifCollage
             {
                 StreamReader strmReader = new StreamReader(e.Result);  //返回值，失败或成功
                 String textContent = strmReader.ReadToEnd();
+                strmReader.Close();
                 if (textContent == "success")
                 {
                     saveGif();

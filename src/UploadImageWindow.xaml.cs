@@ -19,7 +19,7 @@ namespace GifCollage
             byte[] bytes = new byte[gifStream.Length];
             gifStream.Seek(0, System.IO.SeekOrigin.Begin);
             gifStream.Read(bytes, 0, bytes.Length);
-            string strQuery = string.Format("?username={0}&password={1}&filename=gifcollage{2}.gif", strUserName, strPassword, iSendFileIndex);
+            string strQuery = string.Format("?username={0}&password={1}&filename=gifcollage{2}.gif", Uri.EscapeDataString(strUserName), Uri.EscapeDataString(strPassword), iSendFileIndex);
             string strUrlUpload = "http://www.collage-gallery.example/social-galleries/index.php/upload/" + strQuery;
 
             WebClient webClient = new WebClient();

@@ -24,6 +24,7 @@ public class GifCollageTests : IDisposable
     private readonly string _dir = Directory.CreateTempSubdirectory("gifcollage").FullName;
     private readonly ResourcesStrings _strings = new ResourcesStrings();
     private string _output;
+    private string _password = "demo";
 
     public void Dispose()
     {
@@ -47,7 +48,7 @@ public class GifCollageTests : IDisposable
 
     private MainPage Run(string flags, params string[] script)
     {
-        WebApplication site = Gallery.Create(new[] { "--urls", "http://127.0.0.1:0", "--Flags", flags, "--Uploads", Uploads });
+        WebApplication site = Gallery.Create(new[] { "--urls", "http://127.0.0.1:0", "--Flags", flags, "--Uploads", Uploads, "--Password", _password });
         site.StartAsync().Wait();
         try
         {
@@ -230,6 +231,15 @@ public class GifCollageTests : IDisposable
         SaveSignIn("UserName=demo;Password=demo;");
         string path = Path.Combine(_dir, "upload.gif");
         Run(On, "click btnAdd", Photo("red.png", 8, 6, Red), "click chkIsUpLoad", "click btnGenerate", path, "show");
+        Assert.Contains("TextBlock txtMessage \"success\"", _output);
+        Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Directory.GetFiles(Uploads).Single()));
+
+        // a password with & in it signs in, then saves and uploads
+        _password = "tea&cake";
+        SaveSignIn(null);
+        Directory.Delete(Uploads, true);
+        Run(On, "click btnAdd", Photo("blue.png", 8, 6, Blue), "click chkIsUpLoad", "click btnGenerate", "click MessageBoxOK",
+            "type txtUserName demo", "type txtPassword tea&cake", "click OKButton", "click MessageBoxOK", "click btnGenerate", path, "show");
         Assert.Contains("TextBlock txtMessage \"success\"", _output);
         Assert.Equal(File.ReadAllBytes(path), File.ReadAllBytes(Directory.GetFiles(Uploads).Single()));
     }
