@@ -272,7 +272,7 @@ namespace GifCollage
 
         private WriteableBitmap ChangeBitmapSize(int maxwidth, int maxheight, WriteableBitmap wt)
         {
-            double maxRate = (double)wt.PixelWidth / (double)wt.PixelHeight;
+            double maxRate = (double)wt.PixelWidth / wt.PixelHeight;
             if (wt.PixelWidth >= wt.PixelHeight)
             {
                 if (wt.PixelWidth >= maxwidth)
@@ -464,10 +464,10 @@ namespace GifCollage
         private Color HexColor(string hex)
         {
             hex = hex.Replace("#", "");
-            byte a = (byte)255;
-            byte r = (byte)255;
-            byte g = (byte)255;
-            byte b = (byte)255;
+            byte a = 255;
+            byte r = 255;
+            byte g = 255;
+            byte b = 255;
             int start = 0;
             if (hex.Length == 8)
             {
@@ -493,7 +493,7 @@ namespace GifCollage
             {
                 Image element = new Image();
                 element.Source = (lbSrcImages.SelectedItem as SourceImage).Wb;
-                double maxRate = (double)(lbSrcImages.SelectedItem as SourceImage).Wb.PixelWidth / (double)(lbSrcImages.SelectedItem as SourceImage).Wb.PixelHeight;
+                double maxRate = (double)(lbSrcImages.SelectedItem as SourceImage).Wb.PixelWidth / (lbSrcImages.SelectedItem as SourceImage).Wb.PixelHeight;
                 if ((lbSrcImages.SelectedItem as SourceImage).Wb.PixelWidth > (lbSrcImages.SelectedItem as SourceImage).Wb.PixelHeight)
                 {
                     element.Width = 400;
@@ -521,7 +521,7 @@ namespace GifCollage
             if (_srcimages[0].Wb.PixelWidth >= _maxSaveWith)
             {
                 _saveBitmapWidth = _maxSaveWith;
-                _saveBitmapHeight = (int)(_maxSaveWith * _srcimages[0].Wb.PixelHeight / _srcimages[0].Wb.PixelWidth);
+                _saveBitmapHeight = _maxSaveWith * _srcimages[0].Wb.PixelHeight / _srcimages[0].Wb.PixelWidth;
                 if (_saveBitmapHeight > _maxSaveWith)
                 {
                     _saveBitmapHeight = _maxSaveWith;
@@ -530,7 +530,7 @@ namespace GifCollage
             else if (_srcimages[0].Wb.PixelHeight >= _maxSaveWith)
             {
                 _saveBitmapHeight = _maxSaveWith;
-                _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelWidth / (double)(_srcimages[0].Wb.PixelHeight)));
+                _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelWidth / _srcimages[0].Wb.PixelHeight));
                 if (_saveBitmapWidth > _maxSaveWith)
                 {
                     _saveBitmapWidth = _maxSaveWith;
@@ -551,7 +551,7 @@ namespace GifCollage
             if (this.OutputWidth >= _maxSaveWith)
             {
                 _saveBitmapWidth = _maxSaveWith;
-                _saveBitmapHeight = (int)(_maxSaveWith * _srcimages[0].Wb.PixelHeight / _srcimages[0].Wb.PixelWidth);
+                _saveBitmapHeight = _maxSaveWith * _srcimages[0].Wb.PixelHeight / _srcimages[0].Wb.PixelWidth;
                 if (_saveBitmapHeight > _maxSaveWith)
                 {
                     _saveBitmapHeight = _maxSaveWith;
@@ -560,7 +560,7 @@ namespace GifCollage
             if (this.OutputHeight >= _maxSaveWith)
             {
                 _saveBitmapHeight = _maxSaveWith;
-                _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelWidth / (double)(_srcimages[0].Wb.PixelHeight)));
+                _saveBitmapWidth = (int)(_maxSaveWith * ((double)_srcimages[0].Wb.PixelWidth / _srcimages[0].Wb.PixelHeight));
                 if (_saveBitmapWidth > _maxSaveWith)
                 {
                     _saveBitmapWidth = _maxSaveWith;
@@ -608,7 +608,7 @@ namespace GifCollage
         private void InitSourceImage()
         {
             _SourceImages.Clear();
-            for (int i = 0; i < (int)Math.Ceiling(6.0 / (double)SrcImages.Count); i++)
+            for (int i = 0; i < (int)Math.Ceiling(6.0 / SrcImages.Count); i++)
             {
                 for (int j = 0; j < SrcImages.Count; j++)
                 {
@@ -844,7 +844,7 @@ namespace GifCollage
             Image imgFrameCornerRightTop = new Image();
             imgFrameCornerRightTop.Source = _RightTopFrameCornerWbitmap;
             TranslateTransform tt2 = new TranslateTransform();
-            tt2.X = _dCurElementSourWidth - (int)_iColumnFrameWidth;
+            tt2.X = _dCurElementSourWidth - _iColumnFrameWidth;
             tt2.Y = 0;
             _BorderImageSourWbitmapAddFrame.Render(imgFrameCornerRightTop, tt2);
             _BorderImageSourWbitmapAddFrame.Invalidate();
@@ -855,8 +855,8 @@ namespace GifCollage
             Image imgFrameCornerRightBtm = new Image();
             imgFrameCornerRightBtm.Source = _RightBottomFrameCornerWbitmap;
             TranslateTransform tt2 = new TranslateTransform();
-            tt2.X = _dCurElementSourWidth - (int)_iColumnFrameWidth;
-            tt2.Y = _dCurElementSourHeight - (int)_iRowFrameHeight;
+            tt2.X = _dCurElementSourWidth - _iColumnFrameWidth;
+            tt2.Y = _dCurElementSourHeight - _iRowFrameHeight;
             _BorderImageSourWbitmapAddFrame.Render(imgFrameCornerRightBtm, tt2);
             _BorderImageSourWbitmapAddFrame.Invalidate();
         }
@@ -866,7 +866,7 @@ namespace GifCollage
             Image imgFrameCornerLeftBottom = new Image();
             imgFrameCornerLeftBottom.Source = _LeftBottomFrameCornerWbitmap;
             TranslateTransform tt2 = new TranslateTransform();
-            tt2.Y = _dCurElementSourHeight - (int)_iRowFrameHeight;
+            tt2.Y = _dCurElementSourHeight - _iRowFrameHeight;
             _BorderImageSourWbitmapAddFrame.Render(imgFrameCornerLeftBottom, tt2);
             _BorderImageSourWbitmapAddFrame.Invalidate();
         }
@@ -883,11 +883,11 @@ namespace GifCollage
                 double doubleY = 0;
                 if (i == iTimes - 1)
                 {
-                    doubleY = i * _iColumnFrameHeight - (int)_iRowFrameHeight;
+                    doubleY = i * _iColumnFrameHeight - _iRowFrameHeight;
                 }
                 else
                 {
-                    doubleY = i * _iColumnFrameHeight + (int)_iRowFrameHeight;
+                    doubleY = i * _iColumnFrameHeight + _iRowFrameHeight;
                 }
                 tt2.Y = doubleY;
                 _BorderImageSourWbitmapAddFrame.Render(imgFrameColumn, tt2);
@@ -903,17 +903,17 @@ namespace GifCollage
 
             TranslateTransform tt2 = new TranslateTransform();
             int iTimes = ComputeReadColumnFrameTime(_iColumnFrameHeight);
-            tt2.X = _dCurElementSourWidth - (int)_iColumnFrameWidth;
+            tt2.X = _dCurElementSourWidth - _iColumnFrameWidth;
             for (int i = 0; i < iTimes; i++)
             {
                 double doubleY = 0;
                 if (i == iTimes - 1)
                 {
-                    doubleY = i * _iColumnFrameHeight - (int)_iRowFrameHeight;
+                    doubleY = i * _iColumnFrameHeight - _iRowFrameHeight;
                 }
                 else
                 {
-                    doubleY = i * _iColumnFrameHeight + (int)_iRowFrameHeight;
+                    doubleY = i * _iColumnFrameHeight + _iRowFrameHeight;
                 }
                 tt2.Y = doubleY;
                 _BorderImageSourWbitmapAddFrame.Render(imgFrameColumn, tt2);
@@ -927,18 +927,18 @@ namespace GifCollage
             imgFrameRow2.Source = _FrameBottomRowWbitmap;
             int iTimes = ComputeReadRowFrameTime(_iRowFrameWidth);
             TranslateTransform tt2 = new TranslateTransform();
-            tt2.Y = _dCurElementSourHeight - (int)_iRowFrameHeight;
+            tt2.Y = _dCurElementSourHeight - _iRowFrameHeight;
             for (int i = 0; i < iTimes; i++)
             {
                 double doubleX = 0;
 
                 if (i == iTimes - 1)
                 {
-                    doubleX = i * _iRowFrameWidth - (int)_iColumnFrameWidth;
+                    doubleX = i * _iRowFrameWidth - _iColumnFrameWidth;
                 }
                 else
                 {
-                    doubleX = i * _iRowFrameWidth + (int)_iColumnFrameWidth;
+                    doubleX = i * _iRowFrameWidth + _iColumnFrameWidth;
                 }
                 tt2.X = doubleX;
                 _BorderImageSourWbitmapAddFrame.Render(imgFrameRow2, tt2);
@@ -986,11 +986,11 @@ namespace GifCollage
 
                 if (i == iTimes - 1)
                 {
-                    doubleX = i * _iRowFrameWidth - (int)_iColumnFrameWidth;
+                    doubleX = i * _iRowFrameWidth - _iColumnFrameWidth;
                 }
                 else
                 {
-                    doubleX = i * _iRowFrameWidth + (int)_iColumnFrameWidth;
+                    doubleX = i * _iRowFrameWidth + _iColumnFrameWidth;
                 }
                 tt2.X = doubleX;
                 _BorderImageSourWbitmapAddFrame.Render(imgFrameRow, tt2);
