@@ -208,7 +208,6 @@ namespace GifCollage
             FirePropertyChanged("EffectNumber");
             FirePropertyChanged("Repeat");
 
-            _oldColor = new Color();
             _oldColor = Colors.White;
 
             string[] strFrameSource = new string[] { "/Images/White.png", "/Images/pattern01.png", "/Images/pattern02.png", "/Images/pattern04.png", "/Images/pattern06.png", "/Images/pattern07.png", "/Images/pattern08.png",
@@ -660,8 +659,7 @@ namespace GifCollage
         {
             if (SelectFrame != null && SelectFrame.SelectedItem != null)
             {
-                int rd = index;
-                switch (rd)
+                switch (index)
                 {
                     case 0: UpdateFrameData("Frame/White.txt");
                         ShowImageFrame("Frame/White.png", wt);
@@ -1202,7 +1200,6 @@ namespace GifCollage
         {
             using (IsolatedStorageFile isFile = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string[] names = isFile.GetFileNames();
                 IsolatedStorageFileStream _IsFileStream = new IsolatedStorageFileStream("Data.txt", System.IO.FileMode.OpenOrCreate, isFile);
                 //before send the file to server
                 StreamReader strmReader = new StreamReader(_IsFileStream);
@@ -1276,8 +1273,7 @@ namespace GifCollage
                 e.SetSize(_saveBitmapWidth, _saveBitmapHeight);
                 e.SetEffect(1);
                 int rd = -1;
-                DateTime dt = DateTime.Now;
-                Random rd1 = new Random(dt.Millisecond);
+                Random rd1 = new Random(DateTime.Now.Millisecond);
                 _dCurImgCtrlWidth = 400;
                 _dCurImgCtrlHeight = 400;
                 _dCurElementSourWidth = 400;
