@@ -1271,7 +1271,7 @@ namespace GifCollage
                 e.SetRepeat(this.Loop ? 0 : 1);
                 e.SetDelay(1000 / this.FrameRate);
                 e.SetSize(_saveBitmapWidth, _saveBitmapHeight);
-                e.SetEffect(1);
+                e.SetEffect(this.EffectNumber);
                 int rd = -1;
                 Random rd1 = new Random(DateTime.Now.Millisecond);
                 _dCurImgCtrlWidth = 400;
