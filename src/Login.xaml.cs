@@ -28,8 +28,8 @@ namespace GifCollage
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
-            string strCookie = string.Format("?username={0}&password={1}", Uri.EscapeDataString(txtUserName.Text), Uri.EscapeDataString(txtPassword.Password));
-            string strUrlLogin = "http://www.collage-gallery.example/social-galleries/index.php/login2/" + strCookie;
+            string strQuery = string.Format("?username={0}&password={1}", Uri.EscapeDataString(txtUserName.Text), Uri.EscapeDataString(txtPassword.Password));
+            string strUrlLogin = "http://www.collage-gallery.example/social-galleries/index.php/login2/" + strQuery;
 
             WebClient webClient = new WebClient();
             webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_OpenReadCompleted);

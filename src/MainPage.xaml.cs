@@ -271,23 +271,23 @@ namespace GifCollage
 
         private WriteableBitmap ChangeBitmapSize(int maxwidth, int maxheight, WriteableBitmap wt)
         {
-            double maxRate = (double)wt.PixelWidth / wt.PixelHeight;
+            double aspectRatio = (double)wt.PixelWidth / wt.PixelHeight;
             if (wt.PixelWidth >= wt.PixelHeight)
             {
                 if (wt.PixelWidth >= maxwidth)
                 {
                     _dCurImgCtrlWidth = maxwidth;
-                    _dCurImgCtrlHeight = maxwidth / maxRate;
+                    _dCurImgCtrlHeight = maxwidth / aspectRatio;
 
                     _dCurElementSourWidth = maxwidth;
-                    _dCurElementSourHeight = maxwidth / maxRate;
+                    _dCurElementSourHeight = maxwidth / aspectRatio;
                 }
                 else if (wt.PixelHeight >= maxheight)
                 {
-                    _dCurImgCtrlWidth = maxheight * maxRate;
+                    _dCurImgCtrlWidth = maxheight * aspectRatio;
                     _dCurImgCtrlHeight = maxheight;
 
-                    _dCurElementSourWidth = maxheight * maxRate;
+                    _dCurElementSourWidth = maxheight * aspectRatio;
                     _dCurElementSourHeight = maxheight;
                 }
             }
@@ -295,19 +295,19 @@ namespace GifCollage
             {
                 if (wt.PixelHeight >= maxheight)
                 {
-                    _dCurImgCtrlWidth = maxheight * maxRate;
+                    _dCurImgCtrlWidth = maxheight * aspectRatio;
                     _dCurImgCtrlHeight = maxheight;
 
-                    _dCurElementSourWidth = maxheight * maxRate;
+                    _dCurElementSourWidth = maxheight * aspectRatio;
                     _dCurElementSourHeight = maxheight;
                 }
                 else if (wt.PixelWidth >= maxwidth)
                 {
                     _dCurImgCtrlWidth = maxwidth;
-                    _dCurImgCtrlHeight = maxwidth / maxRate;
+                    _dCurImgCtrlHeight = maxwidth / aspectRatio;
 
                     _dCurElementSourWidth = maxwidth;
-                    _dCurElementSourHeight = maxwidth / maxRate;
+                    _dCurElementSourHeight = maxwidth / aspectRatio;
                 }
             }
             if (wt.PixelHeight < maxheight && wt.PixelWidth < maxwidth)
@@ -492,15 +492,15 @@ namespace GifCollage
             {
                 Image element = new Image();
                 element.Source = (lbSrcImages.SelectedItem as SourceImage).Wb;
-                double maxRate = (double)(lbSrcImages.SelectedItem as SourceImage).Wb.PixelWidth / (lbSrcImages.SelectedItem as SourceImage).Wb.PixelHeight;
+                double aspectRatio = (double)(lbSrcImages.SelectedItem as SourceImage).Wb.PixelWidth / (lbSrcImages.SelectedItem as SourceImage).Wb.PixelHeight;
                 if ((lbSrcImages.SelectedItem as SourceImage).Wb.PixelWidth > (lbSrcImages.SelectedItem as SourceImage).Wb.PixelHeight)
                 {
                     element.Width = 400;
-                    element.Height = 400 / maxRate;
+                    element.Height = 400 / aspectRatio;
                 }
                 else
                 {
-                    element.Width = 400 * maxRate;
+                    element.Width = 400 * aspectRatio;
                     element.Height = 400;
                 }
                 element.Stretch = Stretch.Fill;
@@ -1147,8 +1147,8 @@ namespace GifCollage
         {
             string strUser = Uri.EscapeDataString(strUserName);
             string strPaw = Uri.EscapeDataString(strUserPassword);
-            string strCookie = string.Format("?username={0}&password={1}", strUser, strPaw);
-            string strUrlLogin = "http://www.collage-gallery.example/social-galleries/index.php/login2/" + strCookie;
+            string strQuery = string.Format("?username={0}&password={1}", strUser, strPaw);
+            string strUrlLogin = "http://www.collage-gallery.example/social-galleries/index.php/login2/" + strQuery;
 
             WebClient webClient = new WebClient();
             webClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_OpenReadCompleted2);
@@ -1296,11 +1296,11 @@ namespace GifCollage
                     }
                 }
                 e.Finish();
-                long lenth9 = stream.Length;
-                byte[] bytes9 = new byte[lenth9];
+                long length = stream.Length;
+                byte[] bytes = new byte[length];
                 stream.Seek(0, System.IO.SeekOrigin.Begin);
-                stream.Read(bytes9, 0, (int)lenth9);
-                stream_temp = new MemoryStream(bytes9, 0, (int)lenth9);
+                stream.Read(bytes, 0, (int)length);
+                stream_temp = new MemoryStream(bytes, 0, (int)length);
                 stream.Close();
             }
 
